@@ -10,9 +10,9 @@ namespace Support {
 		public LogFile(string path) {
 			m_fullPath = path;
 
-			// Needs a backslash, then digits only, then ".log"; "C:\logs\86400.log" gives
-			// 86400.log.
-			Regex logFileRegex = new Regex(@"\\(?<filename>(?<timestamp>\d+)\.log)$", RegexOptions.IgnoreCase);
+			// Needs a separator ("\" or "/"), then digits only, then ".log"; "C:\logs\86400.log"
+			// and "logs/86400.log" give 86400.log.
+			Regex logFileRegex = new Regex(@"[\\/](?<filename>(?<timestamp>\d+)\.log)$", RegexOptions.IgnoreCase);
 			Match logFileMatch = logFileRegex.Match(m_fullPath);
 			// On no match, Filename and Date stay null.
 			if (logFileMatch.Success) {

@@ -258,8 +258,8 @@ namespace Support
 			}
 
 			// Keeps only names made of digits, e.g. "logs\12.log" but not "logs\app.log"; GetFiles
-			// returns paths prefixed with "logs\".
-			Regex regex = new Regex("logs\\\\\\d+\\.log$", RegexOptions.IgnoreCase);
+			// returns paths prefixed with "logs" and the host's separator, "\" or "/".
+			Regex regex = new Regex("logs[\\\\/]\\d+\\.log$", RegexOptions.IgnoreCase);
 			Match match;
 			LogFile logFile;
 
@@ -514,7 +514,7 @@ namespace Support
 			}
 
 			// Retrieve the file name
-			Regex regex = new Regex(@"\\(?<filename>.+\.log\.gz)$", RegexOptions.IgnoreCase);
+			Regex regex = new Regex(@"[\\/](?<filename>.+\.log\.gz)$", RegexOptions.IgnoreCase);
 			Match match = regex.Match(filePath);
 
 			if (!match.Success)
@@ -681,7 +681,7 @@ namespace Support
 				}
 			}
 
-			Regex regex = new Regex(@"\\(?<filename>.+\.log\.gz)$", RegexOptions.IgnoreCase);
+			Regex regex = new Regex(@"[\\/](?<filename>.+\.log\.gz)$", RegexOptions.IgnoreCase);
 			Match match;
 			String destFilePath;
 
@@ -704,7 +704,7 @@ namespace Support
 						{
 							// Placing the file on the desktop works only because the regex
 							// captures a bare file name.
-							destFilePath = String.Format(@"{0}\{1}", myDesktopPath, match.Groups["filename"].Value);
+							destFilePath = Path.Combine(myDesktopPath, match.Groups["filename"].Value);
 
 							// Move the file to the desktop
 							if (File.Exists(destFilePath))
