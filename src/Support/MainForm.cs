@@ -223,6 +223,9 @@ namespace Support
 		/// </summary>
 		private void InitEmail()
 		{
+			Email = null;
+			m_btnSend.Enabled = false;
+
 			if (m_lbxLogFiles.Items.Count == 0)
 			{
 				return;

@@ -130,13 +130,28 @@ namespace Support.Tests
 		[Fact]
 		public void RefreshListsAFileAddedAfterStart()
 		{
-			WriteLog("12.log", "");
+			WriteLog("12.log", "jane@example.com\n");
 			using (MainForm form = new MainForm())
 			{
 				form.Show();
 				WriteLog("172800.log", "");
 				Click(form, "m_btnRefresh");
 				Assert.Equal(new[] { Shown("12.log", 12), Shown("172800.log", 172800) }, Listed(form));
+
+				// Once no listed file holds an address, or none is listed, Send is disabled again.
+				WriteLog("12.log", "");
+				Click(form, "m_btnRefresh");
+				Assert.Equal("", Find<TextBox>(form, "m_tbxEmail").Text);
+				Assert.False(Find<Button>(form, "m_btnSend").Enabled);
+
+				WriteLog("12.log", "jane@example.com\n");
+				Click(form, "m_btnRefresh");
+				File.Delete(Path.Combine(m_logs, "12.log"));
+				File.Delete(Path.Combine(m_logs, "172800.log"));
+				Click(form, "m_btnRefresh");
+				Assert.Empty(Listed(form));
+				Assert.Equal("", Find<TextBox>(form, "m_tbxEmail").Text);
+				Assert.False(Find<Button>(form, "m_btnSend").Enabled);
 			}
 		}
 
