@@ -722,24 +722,26 @@ namespace Support
 						catch (Exception ex)
 						{
 							// Error
-							msgError = ex.Message;
+							msgError += ex.Message + "\n";
 						}
 					}
 				}
 			}
 
 			// Inform the user
+			String msg = "The following log files were compressed and moved to your desktop:\n\n";
+			for (int i = 0; i < successCnt; i++)
+			{
+				msg += movedFiles[i] + "\n";
+			}
+
 			if (!String.IsNullOrEmpty(msgError))
 			{
-				MessageBox.Show(msgError, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				// Every error, then the files that did reach the desktop.
+				MessageBox.Show((successCnt > 0) ? msgError + "\n" + msg : msgError, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 			else
 			{
-				String msg = "The following log files were compressed and moved to your desktop:\n\n";
-				for (int i = 0; i < successCnt; i++)
-				{
-					msg += movedFiles[i] + "\n";
-				}
 				MessageBox.Show(msg, "Operation successful", MessageBoxButtons.OK, MessageBoxIcon.Information);
 			}
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -47,9 +48,9 @@ namespace Support.Tests
 
 		/// <summary>
 		/// Clicks the button on the shown form and returns the captions of the message boxes that
-		/// opened meanwhile, each closed by the test.
+		/// opened meanwhile, each closed by the test; their texts go to messages when it is given.
 		/// </summary>
-		private static List<String> Click(MainForm form, String button)
+		private static List<String> Click(MainForm form, String button, List<String> messages = null)
 		{
 			List<String> captions = new List<String>();
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
@@ -61,6 +62,11 @@ namespace Support.Tests
 					if (open != form && open.Visible)
 					{
 						captions.Add(open.Text);
+						if (messages != null)
+						{
+							// Mono's message box keeps its text in this field.
+							messages.Add((String)open.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(open));
+						}
 						open.Close();
 					}
 				}
@@ -181,6 +187,28 @@ namespace Support.Tests
 			}
 			Assert.Equal(2, Directory.GetFiles(m_desktop).Length);
 			Assert.Empty(Directory.GetFiles(m_logs, "*.gz"));
+		}
+
+		[Fact]
+		public void MoveToDesktopNamesTheFilesThatMovedWhenAnotherFails()
+		{
+			WriteLog("12.log", "mail: jane@example.com\n");
+			WriteLog("86400.log", "another file\n");
+			// A folder with the name of the second archive makes its move fail.
+			Directory.CreateDirectory(Path.Combine(m_desktop, "86400_jane@example.com.log.gz"));
+			List<String> messages = new List<String>();
+			using (MainForm form = new MainForm())
+			{
+				form.Show();
+				ListBox list = Find<ListBox>(form, "m_lbxLogFiles");
+				list.SetSelected(0, true);
+				list.SetSelected(1, true);
+
+				Assert.Equal(new[] { "Error" }, Click(form, "m_btnSend", messages));
+			}
+
+			Assert.True(File.Exists(Path.Combine(m_desktop, "12_jane@example.com.log.gz")));
+			Assert.Contains("12_jane@example.com.log.gz", messages[0]);
 		}
 
 		[Theory]
