@@ -765,9 +765,11 @@ namespace Support
 		/// </summary>
 		private Boolean GZipFile(String src, String dst)
 		{
+			FileStream sourceFile = null;
+
 			try
 			{
-				FileStream sourceFile = new FileStream(src, FileMode.Open);
+				sourceFile = new FileStream(src, FileMode.Open);
 				Byte[] origBytes = new Byte[sourceFile.Length];
 				sourceFile.Read(origBytes, 0, Convert.ToInt32(sourceFile.Length));
 				sourceFile.Close();
@@ -783,6 +785,14 @@ namespace Support
 			catch (Exception)
 			{
 				return false;
+			}
+			finally
+			{
+				if (sourceFile != null)
+				{
+					// Closes the stream that was open when an exception was thrown.
+					sourceFile.Close();
+				}
 			}
 		}
 
