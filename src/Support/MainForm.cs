@@ -428,6 +428,12 @@ namespace Support
 			String gzipPath;
 			foreach (LogFile item in m_logFiles)
 			{
+				// A file that no longer existed left a null slot, which stays null here.
+				if (item == null)
+				{
+					continue;
+				}
+
 				// Compress each file and put it in a temporary array
 				gzipPath = String.Format("{0}.gz", InsertEmail(item.FullPath, Email));
 				if (GZipFile(item.FullPath, gzipPath))
@@ -493,6 +499,11 @@ namespace Support
 				if (webException != null)
 				{
 					MessageBox.Show("Connection failed", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				}
+
+				if (uriFormatException == null && webException == null)
+				{
+					MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}
 			}
 
@@ -617,6 +628,7 @@ namespace Support
 		{
 			if (e.Error != null)
 			{
+				HideUploadProgress();
 				MessageBox.Show(e.Error.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 			else if (e.Cancelled)
