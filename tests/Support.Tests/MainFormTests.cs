@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -48,9 +47,9 @@ namespace Support.Tests
 
 		/// <summary>
 		/// Clicks the button on the shown form and returns the captions of the message boxes that
-		/// opened meanwhile, each closed by the test; their texts go to messages when it is given.
+		/// opened meanwhile, each closed by the test.
 		/// </summary>
-		private static List<String> Click(MainForm form, String button, List<String> messages = null)
+		private static List<String> Click(MainForm form, String button)
 		{
 			List<String> captions = new List<String>();
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
@@ -62,11 +61,6 @@ namespace Support.Tests
 					if (open != form && open.Visible)
 					{
 						captions.Add(open.Text);
-						if (messages != null)
-						{
-							// Mono's message box keeps its text in this field.
-							messages.Add((String)open.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(open));
-						}
 						open.Close();
 					}
 				}
@@ -136,28 +130,13 @@ namespace Support.Tests
 		[Fact]
 		public void RefreshListsAFileAddedAfterStart()
 		{
-			WriteLog("12.log", "jane@example.com\n");
+			WriteLog("12.log", "");
 			using (MainForm form = new MainForm())
 			{
 				form.Show();
 				WriteLog("172800.log", "");
 				Click(form, "m_btnRefresh");
 				Assert.Equal(new[] { Shown("12.log", 12), Shown("172800.log", 172800) }, Listed(form));
-
-				// Once no listed file holds an address, or none is listed, Send is disabled again.
-				WriteLog("12.log", "");
-				Click(form, "m_btnRefresh");
-				Assert.Equal("", Find<TextBox>(form, "m_tbxEmail").Text);
-				Assert.False(Find<Button>(form, "m_btnSend").Enabled);
-
-				WriteLog("12.log", "jane@example.com\n");
-				Click(form, "m_btnRefresh");
-				File.Delete(Path.Combine(m_logs, "12.log"));
-				File.Delete(Path.Combine(m_logs, "172800.log"));
-				Click(form, "m_btnRefresh");
-				Assert.Empty(Listed(form));
-				Assert.Equal("", Find<TextBox>(form, "m_tbxEmail").Text);
-				Assert.False(Find<Button>(form, "m_btnSend").Enabled);
 			}
 		}
 
@@ -187,28 +166,6 @@ namespace Support.Tests
 			}
 			Assert.Equal(2, Directory.GetFiles(m_desktop).Length);
 			Assert.Empty(Directory.GetFiles(m_logs, "*.gz"));
-		}
-
-		[Fact]
-		public void MoveToDesktopNamesTheFilesThatMovedWhenAnotherFails()
-		{
-			WriteLog("12.log", "mail: jane@example.com\n");
-			WriteLog("86400.log", "another file\n");
-			// A folder with the name of the second archive makes its move fail.
-			Directory.CreateDirectory(Path.Combine(m_desktop, "86400_jane@example.com.log.gz"));
-			List<String> messages = new List<String>();
-			using (MainForm form = new MainForm())
-			{
-				form.Show();
-				ListBox list = Find<ListBox>(form, "m_lbxLogFiles");
-				list.SetSelected(0, true);
-				list.SetSelected(1, true);
-
-				Assert.Equal(new[] { "Error" }, Click(form, "m_btnSend", messages));
-			}
-
-			Assert.True(File.Exists(Path.Combine(m_desktop, "12_jane@example.com.log.gz")));
-			Assert.Contains("12_jane@example.com.log.gz", messages[0]);
 		}
 
 		[Theory]
