@@ -310,7 +310,7 @@ namespace Support
 			}
 			else
 			{
-				MoveLogeFilesToDesktop();
+				MoveLogFilesToDesktop();
 			}
 		}
 
@@ -674,7 +674,7 @@ namespace Support
 		/// <summary>
 		/// Runs synchronously on the UI thread while the form is disabled.
 		/// </summary>
-		private void MoveLogeFilesToDesktop()
+		private void MoveLogFilesToDesktop()
 		{
 			LockUI();
 
