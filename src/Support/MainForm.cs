@@ -777,17 +777,17 @@ namespace Support
 		/// </summary>
 		private Boolean GZipFile(String src, String dst)
 		{
-			FileStream sourceFile = null;
+			FileStream fileStream = null;
 
 			try
 			{
-				sourceFile = new FileStream(src, FileMode.Open);
-				Byte[] origBytes = new Byte[sourceFile.Length];
-				sourceFile.Read(origBytes, 0, Convert.ToInt32(sourceFile.Length));
-				sourceFile.Close();
+				fileStream = new FileStream(src, FileMode.Open);
+				Byte[] origBytes = new Byte[fileStream.Length];
+				fileStream.Read(origBytes, 0, Convert.ToInt32(fileStream.Length));
+				fileStream.Close();
 
-				sourceFile = new FileStream(dst, FileMode.Create);
-				GZipStream gzip = new GZipStream(sourceFile, CompressionMode.Compress, false);
+				fileStream = new FileStream(dst, FileMode.Create);
+				GZipStream gzip = new GZipStream(fileStream, CompressionMode.Compress, false);
 				gzip.Write(origBytes, 0, origBytes.Length);
 				// Closing the GZipStream also closes the FileStream and writes the gzip footer.
 				gzip.Close();
@@ -800,10 +800,10 @@ namespace Support
 			}
 			finally
 			{
-				if (sourceFile != null)
+				if (fileStream != null)
 				{
 					// Closes the stream that was open when an exception was thrown.
-					sourceFile.Close();
+					fileStream.Close();
 				}
 			}
 		}
