@@ -470,7 +470,7 @@ namespace Support
 				{
 					// Decimal avoids integer division. For the 2nd of 4 files, 2 / 4 * 100 = 50.
 					bgWorker.ReportProgress(
-						(Int32)(((Decimal)(numSuccessfulFiles + 1) / (Decimal)fileCount) * 100),
+						(Int32)(((Decimal)(numSuccessfulFiles + 1) / fileCount) * 100),
 						new ProgressReport(ProgressType.FILE, String.Format("{0} / {1} file(s)", numSuccessfulFiles + 1, fileCount)));
 
 					uploadResult = UploadFile(bgWorker, gzipFile);
@@ -574,7 +574,7 @@ namespace Support
 
 							// For 8192 of 10000 bytes this reports 81.
 							bgWorker.ReportProgress(
-								(Int32)((Decimal)currentUploadSize / (Decimal)totalUploadSize * 100),
+								(Int32)((Decimal)currentUploadSize / totalUploadSize * 100),
 								new ProgressReport(ProgressType.BYTES, String.Format("{0} / {1}", GetFileSize(currentUploadSize), totalUploadSizeBuf)));
 						}
 						catch (Exception ex)
@@ -820,15 +820,15 @@ namespace Support
 
 			if (numBytes > 1024 * 1024 * 1024)
 			{
-				retorno = String.Format("{0:0.00} Gb", ((Double)numBytes / (Double)(1024 * 1024 * 1024)));
+				retorno = String.Format("{0:0.00} Gb", ((Double)numBytes / (1024 * 1024 * 1024)));
 			}
 			else if (numBytes > 1024 * 1024)
 			{
-				retorno = String.Format("{0:0.00} Mb", ((Double)numBytes / (Double)(1024 * 1024)));
+				retorno = String.Format("{0:0.00} Mb", ((Double)numBytes / (1024 * 1024)));
 			}
 			else
 			{
-				retorno = String.Format("{0:0} Kb", ((Double)numBytes / (Double)1024));
+				retorno = String.Format("{0:0} Kb", ((Double)numBytes / 1024));
 			}
 
 			// Sizes under 512 bytes round to "0 Kb" and are shown as 1 Kb.
