@@ -264,7 +264,6 @@ namespace Support
 			// returns paths prefixed with "logs" and the host's separator, "\" or "/".
 			Regex regex = new Regex("logs[\\\\/]\\d+\\.log$", RegexOptions.IgnoreCase);
 			Match match;
-			LogFile logFile;
 
 			foreach (String log in logs)
 			{
@@ -272,8 +271,7 @@ namespace Support
 
 				if (match.Success)
 				{
-					logFile = new LogFile(log);
-					m_lbxLogFiles.Items.Add(logFile);
+					m_lbxLogFiles.Items.Add(new LogFile(log));
 				}
 			}
 		}
@@ -701,10 +699,9 @@ namespace Support
 			String destFilePath;
 
 			string myDesktopPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory);
-			int filesCnt = gzipFiles.Length;
 			int successCnt = 0;
 			string msgError = null;
-			string[] movedFiles = new String[filesCnt];
+			string[] movedFiles = new String[gzipFiles.Length];
 
 			foreach (String gzipFile in gzipFiles)
 			{
