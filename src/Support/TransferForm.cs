@@ -6,7 +6,7 @@ using System.Windows.Forms;
 namespace Support
 {
 	/// <summary>
-	/// Modal progress dialog whose owner must be a MainForm.
+	/// Upload progress window, shown modeless; its owner must be a MainForm.
 	/// </summary>
 	public class TransferForm : System.Windows.Forms.Form
 	{
